@@ -15,11 +15,9 @@ using System.Xml.Serialization;
 using System.Xml;
 
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.Workflow;
 
 using PREPWorkflow;
 
