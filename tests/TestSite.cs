@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Principal;
+using System.Threading;
+using System.Web;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Host;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// The test site: a fresh copy of the example's site file for each test, the content database
+/// stand-in on the port the test settings name, and a mail catcher on 127.0.0.1:25.
+/// </summary>
+public static class TestSite
+{
+	public static readonly List<string> Mail = new List<string>();
+	public static readonly string EventLogFolder = Path.Combine(Path.GetTempPath(), "prep-tests-eventlog");
+
+	static TestSite()
+	{
+		Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + EventLogFolder);
+		ContentDb.ContentDbServer.Start(SiteFile.Load(SiteFilePath), 14331);
+		TcpListener smtp = new TcpListener(IPAddress.Loopback, 25);
+		smtp.Start();
+		Thread accept = new Thread(delegate ()
+		{
+			while (true)
+				CatchMail(smtp.AcceptTcpClient());
+		});
+		accept.IsBackground = true;
+		accept.Start();
+	}
+
+	private static string SiteFilePath
+	{
+		get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "site.xml"); }
+	}
+
+	private static void CatchMail(TcpClient client)
+	{
+		using (client)
+		{
+			StreamReader reader = new StreamReader(client.GetStream());
+			StreamWriter writer = new StreamWriter(client.GetStream());
+			writer.AutoFlush = true;
+			writer.Write("220 catcher\r\n");
+			string line;
+			while ((line = reader.ReadLine()) != null)
+			{
+				string verb = line.ToUpperInvariant();
+				if (verb.StartsWith("DATA"))
+				{
+					writer.Write("354 go on\r\n");
+					string message = "";
+					while ((line = reader.ReadLine()) != null && line != ".")
+						message += line + "\n";
+					lock (Mail)
+						Mail.Add(message);
+				}
+				writer.Write(verb.StartsWith("QUIT") ? "221 bye\r\n" : "250 ok\r\n");
+			}
+		}
+	}
+
+	/// <summary>
+	/// Loads a fresh site and clears the mail and event log caught so far.
+	/// </summary>
+	public static void Reset()
+	{
+		SiteFile.Current = SiteFile.Load(SiteFilePath);
+		lock (Mail)
+			Mail.Clear();
+		if (Directory.Exists(EventLogFolder))
+			Directory.Delete(EventLogFolder, true);
+	}
+
+	public static SPWeb Web(string login)
+	{
+		return new SPSite(SiteFile.Current, SiteFile.Current.FindUser(login), "http://prep.test").OpenWeb();
+	}
+
+	/// <summary>
+	/// A request to the site by a signed-in user, made the current one; its output lands in the writer.
+	/// </summary>
+	public static HttpContext Request(string login, string page, string query, TextWriter output)
+	{
+		HttpContext context = new HttpContext(new HttpRequest("", "http://prep.test" + page, query), new HttpResponse(output));
+		context.User = new GenericPrincipal(new GenericIdentity(login), new string[0]);
+		HttpContext.Current = context;
+		return context;
+	}
+
+	public static string MailText()
+	{
+		Thread.Sleep(300);
+		lock (Mail)
+			return string.Join("\n", Mail);
+	}
+
+	public static string EventLogText()
+	{
+		string text = "";
+		if (Directory.Exists(EventLogFolder))
+			foreach (string file in Directory.GetFiles(EventLogFolder, "*", SearchOption.AllDirectories))
+				text += File.ReadAllText(file);
+		return text;
+	}
+}
