@@ -162,7 +162,7 @@ namespace PREPWorkflow
 			viewFields.Add("Document Name");
 			viewFields.Add("Document Author");
 			viewFields.Add("Assignment Name");
-			viewFields.Add("Assigned To Login");
+			viewFields.Add("AssignedTo Login");
 
 			viewFields.Delete("% Complete");
 			view.Update();
