@@ -70,6 +70,19 @@ namespace Microsoft.SharePoint.WebPartPages
 	{
 		public virtual string Title { get; set; }
 
+		/// <summary>
+		/// Child controls get their automatic IDs as soon as they are created, so that a radio
+		/// button's posted value is matched against the ID it was rendered with.
+		/// </summary>
+		protected override void EnsureChildControls()
+		{
+			bool created = ChildControlsCreated;
+			base.EnsureChildControls();
+			if (!created)
+				foreach (Control child in Controls)
+					child.ID = child.ID ?? child.UniqueID.Substring(UniqueID.Length + 1);
+		}
+
 		protected override void Render(HtmlTextWriter writer)
 		{
 			EnsureChildControls();
