@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Principal;
 using System.Threading;
 using System.Web;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Host;
+using PREPWorkflow;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -18,12 +22,16 @@ using Xunit;
 /// </summary>
 public static class TestSite
 {
+	private static readonly NameValueCollection Settings = new NameValueCollection(ConfigurationManager.AppSettings);
 	public static readonly List<string> Mail = new List<string>();
 	public static readonly string EventLogFolder = Path.Combine(Path.GetTempPath(), "prep-tests-eventlog");
 
 	static TestSite()
 	{
 		Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + EventLogFolder);
+		string machineKey = Utilities.MachineKey;
+		AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+		AppDomain.CurrentDomain.SetData(".appVPath", "/");
 		ContentDb.ContentDbServer.Start(SiteFile.Load(SiteFilePath), 14331);
 		TcpListener smtp = new TcpListener(IPAddress.Loopback, 25);
 		smtp.Start();
@@ -68,10 +76,25 @@ public static class TestSite
 	}
 
 	/// <summary>
+	/// Once System.Web has started, Mono reads settings from a web configuration that an
+	/// unhosted test does not have, one for each request path: the tests' settings are put there.
+	/// </summary>
+	private static void ApplySettings()
+	{
+		NameValueCollection current = ConfigurationManager.AppSettings;
+		if (current.Count > 0)
+			return;
+		typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(current, false);
+		current.Add(Settings);
+	}
+
+	/// <summary>
 	/// Loads a fresh site and clears the mail and event log caught so far.
 	/// </summary>
 	public static void Reset()
 	{
+		HttpContext.Current = null;
+		ApplySettings();
 		SiteFile.Current = SiteFile.Load(SiteFilePath);
 		lock (Mail)
 			Mail.Clear();
@@ -92,6 +115,7 @@ public static class TestSite
 		HttpContext context = new HttpContext(new HttpRequest("", "http://prep.test" + page, query), new HttpResponse(output));
 		context.User = new GenericPrincipal(new GenericIdentity(login), new string[0]);
 		HttpContext.Current = context;
+		ApplySettings();
 		return context;
 	}
 

@@ -9,6 +9,7 @@ using System.Runtime.CompilerServices;
 using System.Xml;
 
 [assembly: InternalsVisibleTo("ContentDb")]
+[assembly: InternalsVisibleTo("PREPTests")]
 
 namespace Microsoft.SharePoint.Host
 {

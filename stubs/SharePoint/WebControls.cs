@@ -16,7 +16,7 @@ namespace Microsoft.SharePoint.WebControls
 		{
 			SiteFile store = SiteFile.Current;
 			SPUser user = context.User == null ? null : store.FindUser(context.User.Identity.Name);
-			string url = context.Request.Url.GetLeftPart(UriPartial.Authority) + context.Request.ApplicationPath.TrimEnd('/');
+			string url = context.Request.Url.GetLeftPart(UriPartial.Authority) + (context.Request.ApplicationPath ?? "").TrimEnd('/');
 			return new SPSite(store, user, url).OpenWeb();
 		}
 	}
