@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Security.Principal;
 using System.Threading;
 using System.Web;
+using System.Web.UI;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Host;
 using PREPWorkflow;
@@ -117,6 +118,38 @@ public static class TestSite
 		HttpContext.Current = context;
 		ApplySettings();
 		return context;
+	}
+
+	/// <summary>
+	/// Renders a web part on a page of its own, as the site's page does.
+	/// </summary>
+	public static string Render(Control part)
+	{
+		if (part.Page == null)
+			new TestPage().Controls.Add(part);
+		StringWriter html = new StringWriter();
+		part.RenderControl(new HtmlTextWriter(html));
+		return html.ToString();
+	}
+
+	/// <summary>
+	/// What a postback does when a link or button is clicked.
+	/// </summary>
+	public static void Click(Control control)
+	{
+		((IPostBackEventHandler)control).RaisePostBackEvent("");
+	}
+
+	private class TestPage : Page
+	{
+		public TestPage()
+		{
+			EnableEventValidation = false;
+		}
+
+		public override void VerifyRenderingInServerForm(Control control)
+		{
+		}
 	}
 
 	public static string MailText()
