@@ -110,4 +110,16 @@ public class WorkflowTests
 		Assert.Null(second.Item["PREP"]);
 		Assert.Equal("ideas.doc", PREPTask.GetIdeasTask(Tasks(), "Essay1", "alice").DocumentName);
 	}
+
+	[Fact]
+	public void TheFirstEventMakesTheTaskListNamedInTheSinkDataWithItsFieldsInTheDefaultView()
+	{
+		TestSite.Reset();
+		SPWeb web = TestSite.Web("PREP\\alice");
+		SiteFile.Current.Lists.Find(l => l.Title == "PREP Documents").SinkData = "<Data><ListName>Essay Tasks</ListName></Data>";
+		Upload("alice", "alice", "ideas.doc", "ideas of alice");
+
+		SPList tasks = web.Lists["Essay Tasks"];
+		Assert.Equal(new string[] { "Title", "Assigned To", "Status", "Start Date", "Due Date", "Document Name", "Document Author", "Assignment Name", "AssignedTo Login" }, tasks.DefaultView.ViewFields.Names.ToArray());
+	}
 }
