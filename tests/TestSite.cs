@@ -154,7 +154,6 @@ public static class TestSite
 
 	public static string MailText()
 	{
-		Thread.Sleep(300);
 		lock (Mail)
 			return string.Join("\n", Mail);
 	}

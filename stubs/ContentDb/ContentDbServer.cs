@@ -175,10 +175,12 @@ namespace ContentDb
 
 			List<object[]> rows = new List<object[]>();
 			string[] columns;
+			int intColumns;
 			bool sameWeb = site.SiteId.Equals(args["@SiteId"]) && site.WebId.Equals(args["@WebId"]);
 			if (proc == "proc_SecGetWebGroupByTitle")
 			{
 				columns = new string[] { "ID", "Title", "Description" };
+				intColumns = 1;
 				foreach (GroupData g in site.Groups)
 					if (sameWeb && g.Title == (string)args["@Title"])
 						rows.Add(new object[] { g.ID, g.Title, g.Description });
@@ -186,6 +188,7 @@ namespace ContentDb
 			else if (proc == "proc_SecListWebGroupMembership")
 			{
 				columns = new string[] { "ID", "GroupId", "Name", "LoginName", "Email", "Notes" };
+				intColumns = 2;
 				foreach (GroupData g in site.Groups)
 					if (sameWeb && Convert.ToInt32(args["@GroupId"]) == g.ID)
 						foreach (SPUser user in g.Members)
@@ -194,7 +197,7 @@ namespace ContentDb
 			else
 				throw new IOException("Unknown procedure " + proc);
 
-			WriteRows(reply, columns, rows);
+			WriteRows(reply, columns, intColumns, rows);
 		}
 
 		private static object ReadValue(BinaryReader r)
@@ -224,14 +227,13 @@ namespace ContentDb
 		}
 
 		/// <summary>
-		/// Writes the result set: int columns first, nvarchar columns after, then DONE.
+		/// Writes the result set: the first intColumns columns int, the rest nvarchar, then DONE.
 		/// </summary>
-		private static void WriteRows(MemoryStream reply, string[] columns, List<object[]> rows)
+		private static void WriteRows(MemoryStream reply, string[] columns, int intColumns, List<object[]> rows)
 		{
 			BinaryWriter w = new BinaryWriter(reply);
 			w.Write((byte)0x81);
 			w.Write((ushort)columns.Length);
-			int intColumns = columns.Length == 3 ? 1 : 2;
 			for (int i = 0; i < columns.Length; i++)
 			{
 				w.Write(0);

@@ -48,12 +48,12 @@ namespace Microsoft.SharePoint.Host
 		{
 			HttpContext context = ((HttpApplication)sender).Context;
 			string url = context.Request.AppRelativeCurrentExecutionFilePath.TrimStart('~', '/');
-			if (context.User == null || SiteFile.Current.LibraryOf(url) == null || File.Exists(context.Request.PhysicalPath))
+			SPList library = SiteFile.Current.LibraryOf(url);
+			if (context.User == null || library == null || File.Exists(context.Request.PhysicalPath))
 				return;
 
 			SPWeb web = SPControl.GetContextWeb(context);
-			string library = SiteFile.Current.LibraryOf(url).RootFolder;
-			if (url.Equals(library + "/Forms/Upload.aspx", StringComparison.OrdinalIgnoreCase))
+			if (url.Equals(library.RootFolder + "/Forms/Upload.aspx", StringComparison.OrdinalIgnoreCase))
 				Upload(context, web);
 			else if (context.Request.HttpMethod == "DELETE")
 				SiteHost.Delete(web, url);
