@@ -37,7 +37,7 @@ mkdir -p "$here/bin" "$run/mail/new" "$run/mail/cur" "$run/mail/tmp" "$run/event
 cp "$top"/001_PREPWebPartLibrary20/bin/Debug/net48/*.dll "$here/bin/"
 
 cd "$run"
-nohup /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$run/mail" > smtp.log 2>&1 &
+nohup /usr/bin/python3 -c "import sys, aiosmtpd.smtp, aiosmtpd.main; aiosmtpd.smtp.SMTP.line_length_limit = 1 << 20; sys.argv[0] = 'aiosmtpd'; aiosmtpd.main.main()" -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$run/mail" > smtp.log 2>&1 &
 echo $! > smtp.pid
 nohup mono "$top/stubs/ContentDb/bin/Debug/net48/ContentDb.exe" "$here/App_Data/site.xml" 14330 > contentdb.log 2>&1 &
 echo $! > contentdb.pid

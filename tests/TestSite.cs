@@ -7,8 +7,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Principal;
+using System.Text;
 using System.Threading;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.UI;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Host;
@@ -138,6 +140,64 @@ public static class TestSite
 	public static void Click(Control control)
 	{
 		((IPostBackEventHandler)control).RaisePostBackEvent("");
+	}
+
+	/// <summary>
+	/// A postback of a page holding the web part, by a signed-in user, with the posted form fields;
+	/// the page runs its whole life cycle and its output is returned.
+	/// </summary>
+	public static string Post(string login, Control part, NameValueCollection form)
+	{
+		string body = "";
+		foreach (string name in form)
+			body += HttpUtility.UrlEncode(name) + "=" + HttpUtility.UrlEncode(form[name]) + "&";
+		StringWriter output = new StringWriter();
+		HttpContext context = new HttpContext(new PostRequest(Encoding.UTF8.GetBytes(body), output));
+		context.User = new GenericPrincipal(new GenericIdentity(login), new string[0]);
+		HttpContext.Current = context;
+		ApplySettings();
+		TestPage page = new TestPage();
+		page.Controls.Add(part);
+		((IHttpHandler)page).ProcessRequest(context);
+		return output.ToString();
+	}
+
+	private class PostRequest : SimpleWorkerRequest
+	{
+		private readonly byte[] body;
+
+		public PostRequest(byte[] body, TextWriter output)
+			: base("/", AppDomain.CurrentDomain.BaseDirectory, "Default.aspx", "", output)
+		{
+			this.body = body;
+		}
+
+		public override string GetHttpVerbName()
+		{
+			return "POST";
+		}
+
+		public override string GetKnownRequestHeader(int index)
+		{
+			if (index == HeaderContentType)
+				return "application/x-www-form-urlencoded";
+			return index == HeaderContentLength ? body.Length.ToString() : base.GetKnownRequestHeader(index);
+		}
+
+		public override string MapPath(string path)
+		{
+			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.TrimStart('/'));
+		}
+
+		public override byte[] GetPreloadedEntityBody()
+		{
+			return body;
+		}
+
+		public override bool IsEntireEntityBodyIsPreloaded()
+		{
+			return true;
+		}
 	}
 
 	private class TestPage : Page

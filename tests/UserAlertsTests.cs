@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.IO;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -52,8 +53,14 @@ public class UserAlertsTests
 		TestSite.Click(part.Controls[4]);
 		Assert.Equal("<b>No alert selected!</b>", ((Label)part.Controls[7]).Text);
 
-		((ListBox)part.Controls[1]).SelectedIndex = 0;
-		TestSite.Click(part.Controls[4]);
+		NameValueCollection form = new NameValueCollection();
+		form[lists.UniqueID] = lists.SelectedValue;
+		form[part.Controls[1].UniqueID] = ((ListBox)part.Controls[1]).Items[0].Value;
+		form["__EVENTTARGET"] = part.Controls[4].UniqueID;
+		string id = part.UniqueID;
+		part = new UserAlerts();
+		part.ID = id;
+		TestSite.Post("PREP\\ina", part, form);
 		Assert.Equal(5, Shown(part).Length);
 		Assert.DoesNotContain("Carol Clark - Weekly/All", Shown(part));
 

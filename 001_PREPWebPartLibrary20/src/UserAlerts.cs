@@ -234,6 +234,7 @@ namespace PREPWebPartLibrary20
 			alertFrequencyDaily.GroupName = "AlertFrequency";
 			alertFrequencyWeekly.GroupName = "AlertFrequency";
 
+			listList.SelectedIndex = listList.Items.IndexOf(listList.Items.FindByValue(this.Context.Request.Form[listList.UniqueID]));
 			DisplaySelectedList();
 		}
 
