@@ -115,7 +115,11 @@ public static class TestSite
 	/// </summary>
 	public static HttpContext Request(string login, string page, string query, TextWriter output)
 	{
-		HttpContext context = new HttpContext(new HttpRequest("", "http://prep.test" + page, query), new HttpResponse(output));
+		return SignIn(login, new HttpContext(new HttpRequest("", "http://prep.test" + page, query), new HttpResponse(output)));
+	}
+
+	private static HttpContext SignIn(string login, HttpContext context)
+	{
 		context.User = new GenericPrincipal(new GenericIdentity(login), new string[0]);
 		HttpContext.Current = context;
 		ApplySettings();
@@ -152,10 +156,7 @@ public static class TestSite
 		foreach (string name in form)
 			body += HttpUtility.UrlEncode(name) + "=" + HttpUtility.UrlEncode(form[name]) + "&";
 		StringWriter output = new StringWriter();
-		HttpContext context = new HttpContext(new PostRequest(Encoding.UTF8.GetBytes(body), output));
-		context.User = new GenericPrincipal(new GenericIdentity(login), new string[0]);
-		HttpContext.Current = context;
-		ApplySettings();
+		HttpContext context = SignIn(login, new HttpContext(new PostRequest(Encoding.UTF8.GetBytes(body), output)));
 		TestPage page = new TestPage();
 		page.Controls.Add(part);
 		((IHttpHandler)page).ProcessRequest(context);
