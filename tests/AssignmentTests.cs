@@ -59,5 +59,12 @@ public class AssignmentTests
 		Assert.Contains("has tasks or documents", e.Message);
 		Assert.Equal(3, PREPAssignment.Delete(web, "Essay2"));
 		Assert.Equal("Essay1", ((PREPAssignment)Assert.Single(PREPAssignment.PREPAssignment_Collection(web))).AssignmentName);
+
+		// an event the scan cannot read fails the data check instead of skipping it
+		SPListItem given = web.Lists["Events"].Items[0];
+		given["EventDate"] = null;
+		given.Update();
+		Assert.ThrowsAny<Exception>(() => PREPAssignment.Delete(web, "Essay1"));
+		Assert.Equal(3, web.Lists["Events"].Items.Count);
 	}
 }

@@ -26,5 +26,6 @@ public class RoleTests
 		PREPRole role = new PREPRole(TestSite.Web("PREP\\ina"), "Essay9");
 		Assert.False(role.Exists);
 		Assert.Null(role.Users);
+		PREPRole.SendMailToMembers(TestSite.Web("PREP\\ina"), "Essay9", "PREP", "no members");
 	}
 }

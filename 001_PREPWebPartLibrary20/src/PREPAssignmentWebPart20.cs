@@ -81,8 +81,15 @@ namespace PREPWebPartLibrary20
 
 		private void BindAssignments()
 		{
-			assignmentList.DataSource = PREPAssignment.PREPAssignment_Collection(SPControl.GetContextWeb(this.Context));
-			assignmentList.DataBind();
+			try
+			{
+				assignmentList.DataSource = PREPAssignment.PREPAssignment_Collection(SPControl.GetContextWeb(this.Context));
+				assignmentList.DataBind();
+			}
+			catch (Exception ex)
+			{
+				status.Text = string.Format("<b>{0}</b>", SPEncode.HtmlEncode(ex.Message));
+			}
 		}
 
 		protected override void RenderWebPart(HtmlTextWriter output)

@@ -46,8 +46,8 @@ namespace PREPWorkflow
 		}
 		/// <summary>
 		/// Builds one assignment per "Assignment Given" event, pairing it with the first "Ideas
-		/// Due" and "Reviews Due" events of the same name. Any failure is logged and the
-		/// assignments built so far are returned, so the result may be partial or empty.
+		/// Due" and "Reviews Due" events of the same name. Any failure is logged and thrown again,
+		/// so a partial list is never returned as the whole one.
 		/// </summary>
 		public static ArrayList PREPAssignment_Collection(SPWeb web)
 		{
@@ -78,7 +78,7 @@ namespace PREPWorkflow
 
 						/// set properties
 						a.Description = (string)item["Description"];
-						// The cast throws if EventDate is empty, which ends the whole scan through
+						// The cast throws if EventDate is empty, which fails the whole scan through
 						// the catch below.
 						a.AssignedDate = (DateTime)item["EventDate"];
 
@@ -154,6 +154,7 @@ namespace PREPWorkflow
 			catch(Exception e)
 			{
 				Utilities.LogError("Error in PREPAssignment_Collection().", e);
+				throw;
 			}
 
 			return PREPAssignments;

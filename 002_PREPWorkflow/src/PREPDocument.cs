@@ -193,6 +193,7 @@ namespace PREPWorkflow
 			}
 			catch(Exception e)
 			{
+				newName = "";
 				Utilities.LogError(SPFileObject.Item.ParentList.ParentWeb, "Error in Utilities.CopyToNewName(). identifier= " + identifier, e);
 			}
 			return newName;

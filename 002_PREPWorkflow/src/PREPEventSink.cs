@@ -229,7 +229,7 @@ namespace PREPWorkflow
 			prep_doc.SPFileObject.Item["PREP"] = true;
 
 			// Determine doc type
-			if (prep_doc.Folder.ToUpper().IndexOf(prep_doc.EventUserLogin.ToUpper()) > -1)
+			if (prep_doc.IdeasAuthorLogin.ToUpper() == prep_doc.EventUserLogin.ToUpper())
 			{
 				prep_doc.DocType = "Ideas";
 				prep_doc.SPFileObject.Item["DocType"] = "Ideas";

@@ -50,10 +50,11 @@ namespace PREPWorkflow
 
 			// impersonate a farm account for reading clear text connection
 			// (to get around AD security issues for sql connections - see KB 915460)
+			PREPImpersonation impUser = null;
+			SqlConnection con = null;
 			try
 			{
 				// impersonate account defined in web.config
-				PREPImpersonation impUser = null;
 				impUser = new PREPImpersonation(userName, domainName, passWord);
 				impUser.Impersonate();
 
@@ -61,7 +62,7 @@ namespace PREPWorkflow
 				string connectionString = Utilities.Decrypt(ConfigurationSettings.AppSettings["PREPWorkflow.Connection"]);
 
 				// get sql connection
-				SqlConnection con = new SqlConnection(connectionString);
+				con = new SqlConnection(connectionString);
 
 				// sproc proc_SecGetWebGroupByTitle gets a group ID for a group name on a site and web
 				SqlCommand roleIdCmd = new SqlCommand("proc_SecGetWebGroupByTitle", con);
@@ -81,8 +82,8 @@ namespace PREPWorkflow
 				{
 					dr.Close();
 					this._Exists = false;
-					// Impersonation must end on every path; the catch below does not undo it if a
-					// later step throws.
+					// Impersonation must end on every path; the catch below ends it if a later
+					// step throws.
 					impUser.UnImpersonate();
 					return;
 				}
@@ -137,6 +138,9 @@ namespace PREPWorkflow
 			}
 			catch(Exception e)
 			{
+				// free the open connection and end impersonation on the error path too
+				if (con != null) con.Close();
+				if (impUser != null) impUser.UnImpersonate();
 				Utilities.LogError(PREPWeb, "Error in PREPRole(SPWeb PREPWeb, string PREPRole_Key)", e);
 			}
 
@@ -144,8 +148,8 @@ namespace PREPWorkflow
 		public static void SendMailToMembers(SPWeb PREPWeb,  string roleName, string subject, string message)
 		{
 			PREPRole prepRole = new PREPRole(PREPWeb, roleName);
-			// Users is null when the role lookup failed or found no role, and then this loop
-			// throws.
+			// Users is null when the role lookup failed or found no role, and then no mail is sent.
+			if (prepRole.Users == null) return;
 			foreach(SPUserInfo user in prepRole.Users)
 				Utilities.SendEmail(subject, message, user.Email);
 		}
