@@ -81,10 +81,11 @@ public class AssignmentWebPartTests
 	public void AnAssignmentWithoutTasksIsEditedAndDeleted()
 	{
 		TestSite.Reset();
-		PREPAssignment.Create(TestSite.Web("PREP\\ina"), AssignmentTests.Essay("Essay7"));
+		PREPAssignment.Create(TestSite.Web("PREP\\ina"), AssignmentTests.Essay("Essay <7>"));
 		PREPAssignmentWebPart20 part = Part();
+		Assert.Contains("<TD>\nEssay &lt;7&gt;</TD>", TestSite.Render(part).Replace("\r", ""));
 		ClickListed(part, 0, 4);
-		Assert.Equal("Essay7", ((TextBox)part.Controls[1]).Text);
+		Assert.Equal("Essay <7>", ((TextBox)part.Controls[1]).Text);
 		Save(part, null, null, null, "12/20/2026");
 
 		PREPAssignment edited = (PREPAssignment)Assert.Single(PREPAssignment.PREPAssignment_Collection(TestSite.Web("PREP\\ina")));

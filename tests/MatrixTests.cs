@@ -14,7 +14,7 @@ public class MatrixTests
 	[Fact]
 	public void TheMatrixHasARowAndAColumnPerMemberAndLinksTheStudentsOwnIdeasTaskToUpload()
 	{
-		WorkflowTests.SiteWithIdeasOf();
+		PREPWorkflow.PREPAssignment.Create(WorkflowTests.SiteWithIdeasOf(), AssignmentTests.Essay("Essay9"));
 		string html = Matrix("alice");
 		Assert.Contains(">\nEssay1</TD>", html.Replace("\r", ""));
 		foreach (string login in new string[] { "alice", "bob", "carol" })

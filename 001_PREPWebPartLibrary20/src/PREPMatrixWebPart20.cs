@@ -133,13 +133,20 @@ namespace PREPWebPartLibrary20
 			// Starting foreach loop
 			foreach(PREPAssignment assignment in PREPAssignments)
 			{
+				// The same role user list sets both the column order and the row order, so every
+				// row has one cell per column header. An assignment with no such role has no matrix.
+				PREPRole assignmentRole=new PREPRole(PREPWeb,assignment.AssignmentName);
+				ArrayList usersList=assignmentRole.Users;
+				if(usersList==null)
+					continue;
+
 				prepMatrix.Append(Environment.NewLine);
 				prepMatrix.Append(HTMLTools.Comment("-=-=-= Begin PREP Matrix =-=-=-"));
 							
 				prepMatrix.Append(HTMLTools.StartTable("style=\"BORDER-RIGHT: black 1px solid; BORDER-TOP: black 1px solid; BORDER-LEFT: black 1px solid; WIDTH: 95%; BORDER-BOTTOM: black 1px solid; BORDER-COLLAPSE: collapse\" borderColor=black cellSpacing=0 rules=all align=center border=1"));
 
 				// The extra column is for the "Ideas" header column that holds the row user names.
-				int numberOfUsers=PREPWeb.Users.Count+1;
+				int numberOfUsers=usersList.Count+1;
 				prepMatrix.Append(HTMLTools.StartRow("style=\"FONT-WEIGHT: bold; BACKGROUND-COLOR: gold\""));
 				prepMatrix.Append(HTMLTools.StartCol("colspan=\""+numberOfUsers+"\"")+SPEncode.HtmlEncode(assignment.AssignmentName)+HTMLTools.EndCol());
 				prepMatrix.Append(HTMLTools.EndRow());
@@ -147,10 +154,6 @@ namespace PREPWebPartLibrary20
 				prepMatrix.Append(HTMLTools.StartRow("style=\"FONT-WEIGHT: bold; BACKGROUND-COLOR: gold\""));
 				prepMatrix.Append(HTMLTools.StartCol()+"Ideas"+HTMLTools.EndCol());
 
-				// The same role user list sets both the column order and the row order, so every
-				// row has one cell per column header.
-				PREPRole assignmentRole=new PREPRole(PREPWeb,assignment.AssignmentName);
-				ArrayList usersList=assignmentRole.Users;
 				foreach(SPUserInfo someAssignmentUser in usersList)
 				{
 					prepMatrix.Append(HTMLTools.StartCol());
@@ -369,10 +372,10 @@ namespace PREPWebPartLibrary20
 											altText=rUser.Name+" reviewed "+cUser.Name+"'s ideas. Status: "+reviewTask.Status;
 											break;
 
-										// Any status other than the three handled here still shows
-										// an image, but with no opening anchor; the closing tag
-										// below is still written.
+										// Any status other than the three handled here gets an
+										// empty anchor, so the closing tag below has its opening tag.
 										default:
+											mySB.Append("<A href=\"#\">");
 											squareImage=PREPImages.TaskNotStarted;
 											altText="Task="+reviewTask.Title;
 											break;

@@ -3,6 +3,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using Microsoft.SharePoint.Utilities;
 using PREPWebPartLibrary20;
 using PREPWorkflow;
 
@@ -69,8 +70,8 @@ namespace PREPWebPartLibrary20
 			container = (RepeaterItem)l.NamingContainer;
 
 			// Set the Label's Text property to the value of the 
-			// AssignmentName field of the data item that is bound to Container.
-			l.Text = HTMLTools.StartCol() + Convert.ToString(DataBinder.Eval(container.DataItem, "AssignmentName")) + HTMLTools.EndCol();
+			// AssignmentName field of the data item that is bound to Container, HTML-encoded.
+			l.Text = HTMLTools.StartCol() + SPEncode.HtmlEncode(Convert.ToString(DataBinder.Eval(container.DataItem, "AssignmentName"))) + HTMLTools.EndCol();
 		}
 
 
