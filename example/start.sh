@@ -34,7 +34,7 @@ fi
 stop
 dotnet build "$top/tests/Tests.csproj"
 mkdir -p "$here/bin" "$run/mail/new" "$run/mail/cur" "$run/mail/tmp" "$run/eventlog" "$run/nginx"
-cp "$top"/001_PREPWebPartLibrary20/bin/Debug/net48/*.dll "$here/bin/"
+cp "$top"/PREPWebPartLibrary20/bin/Debug/net48/*.dll "$here/bin/"
 
 cd "$run"
 nohup /usr/bin/python3 -c "import sys, aiosmtpd.smtp, aiosmtpd.main; aiosmtpd.smtp.SMTP.line_length_limit = 1 << 20; sys.argv[0] = 'aiosmtpd'; aiosmtpd.main.main()" -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$run/mail" > smtp.log 2>&1 &
