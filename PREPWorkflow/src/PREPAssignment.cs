@@ -120,9 +120,9 @@ namespace PREPWorkflow
 						ArrayList tasksList = PREPTask.PREPTask_Collection(web.Lists[_taskList]);
 						// The task list is reread for every assignment, so cost grows with
 						// assignments times tasks.
-						foreach (PREPTask assignment in tasksList)
+						foreach (PREPTask task in tasksList)
 						{
-							if (assignment.AssignmentName == assignmentName)
+							if (task.AssignmentName == assignmentName)
 							{
 								a.HasData = true;
 								break;

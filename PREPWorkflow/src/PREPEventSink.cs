@@ -9,7 +9,7 @@ using Microsoft.SharePoint;
 namespace PREPWorkflow
 {
 	/// <summary>
-	/// This class derives from the BaseEventSync class and contains specific event handlers for our solution
+	/// This class derives from the BaseEventSink class and contains specific event handlers for our solution
 	/// </summary>
 	public class PREPEventSink: BaseEventSink
 	{

@@ -268,12 +268,12 @@ namespace PREPWorkflow
             {
                 SPList PREPTaskList = PREPWeb.Lists[ConfigurationSettings.AppSettings["PREPWorkflow.TaskList"]];
 
-                ArrayList prepTasks1 = PREPTask.PREPTask_Collection(PREPTaskList);
+                ArrayList prepTasks = PREPTask.PREPTask_Collection(PREPTaskList);
 
                 // Remove tasks that are assigned to the user
-                for (int z = (prepTasks1.Count - 1); z > -1; z--)
+                for (int z = (prepTasks.Count - 1); z > -1; z--)
                 {
-                    PREPTask prepTask = (PREPTask)prepTasks1[z];
+                    PREPTask prepTask = (PREPTask)prepTasks[z];
 
                     if ((prepTask.AssignmentName == assignmentName) && (prepTask.AssignedTo == currentUserLoginName))
                     {
@@ -295,12 +295,12 @@ namespace PREPWorkflow
             {
                 SPList PREPTaskList = PREPWeb.Lists[ConfigurationSettings.AppSettings["PREPWorkflow.TaskList"]];
 
-                ArrayList prepTasks1 = PREPTask.PREPTask_Collection(PREPTaskList);
+                ArrayList prepTasks = PREPTask.PREPTask_Collection(PREPTaskList);
 
                 // Remove tasks that are related to the user
-                for (int z = (prepTasks1.Count - 1); z > -1; z--)
+                for (int z = (prepTasks.Count - 1); z > -1; z--)
                 {
-                    PREPTask prepTask = (PREPTask)prepTasks1[z];
+                    PREPTask prepTask = (PREPTask)prepTasks[z];
 
                     // Removes every task tied to the user's documents, the user's own ideas task
                     // included.
@@ -323,12 +323,12 @@ namespace PREPWorkflow
             try
             {
                 SPList PREPTaskList = PREPWeb.Lists[ConfigurationSettings.AppSettings["PREPWorkflow.TaskList"]];
-                ArrayList prepTasks1 = PREPTask.PREPTask_Collection(PREPTaskList);
+                ArrayList prepTasks = PREPTask.PREPTask_Collection(PREPTaskList);
 
                 // Remove tasks that are related to the document
-                for (int z = (prepTasks1.Count - 1); z > -1; z--)
+                for (int z = (prepTasks.Count - 1); z > -1; z--)
                 {
-                    PREPTask prepTask = (PREPTask)prepTasks1[z];
+                    PREPTask prepTask = (PREPTask)prepTasks[z];
 
                     if ((prepTask.AssignmentName == assignmentName) && (prepTask.DocumentName == documentName) && (prepTask.DocumentAuthor == ideasAuthorLoginName))
                     {

@@ -230,19 +230,19 @@ namespace PREPWorkflow
         {
             Byte[] cipherText = null;
 
-            Byte[] clearTextBlob = System.Text.Encoding.ASCII.GetBytes(MachineKey.Substring(8,24));
+            Byte[] keyBlob = System.Text.Encoding.ASCII.GetBytes(MachineKey.Substring(8,24));
             Byte[] IVBlob = System.Text.Encoding.ASCII.GetBytes(MachineKey.Substring(64,8));
 
             try
             {
-                // Initialize plainToText and IV objects
-                Encryptor plainToText = new Encryptor(EncryptionAlgorithm.TripleDes);
+                // Initialize encryptor and IV objects
+                Encryptor encryptor = new Encryptor(EncryptionAlgorithm.TripleDes);
                 Byte[] PlainBlob = System.Text.Encoding.ASCII.GetBytes(plainTextToEncrypt);
 
-                plainToText.IV = IVBlob;
+                encryptor.IV = IVBlob;
 
                 // Perform the conversion and return the cipherText byte array.
-                cipherText = plainToText.Encrypt(PlainBlob, clearTextBlob);
+                cipherText = encryptor.Encrypt(PlainBlob, keyBlob);
             }
             catch (Exception ex)
             {
@@ -262,17 +262,17 @@ namespace PREPWorkflow
         {
             Byte[] clearTextBlob = null;
             
-            Byte[] clearTextBlob2 = System.Text.Encoding.ASCII.GetBytes(MachineKey.Substring(8,24));
+            Byte[] keyBlob = System.Text.Encoding.ASCII.GetBytes(MachineKey.Substring(8,24));
             Byte[] IVBlob = System.Text.Encoding.ASCII.GetBytes(MachineKey.Substring(64,8));
             
             try
             {
-                // Initialize textToDecrypt and IV objects
-                Decryptor textToDecrypt = new Decryptor(EncryptionAlgorithm.TripleDes);
-                textToDecrypt.IV = IVBlob;
+                // Initialize decryptor and IV objects
+                Decryptor decryptor = new Decryptor(EncryptionAlgorithm.TripleDes);
+                decryptor.IV = IVBlob;
 
                 // Perform the conversion and return the clearText byte array.
-                clearTextBlob = textToDecrypt.Decrypt(Convert.FromBase64String(cipherText), clearTextBlob2);
+                clearTextBlob = decryptor.Decrypt(Convert.FromBase64String(cipherText), keyBlob);
             }
             catch (Exception ex)
             {
@@ -341,12 +341,12 @@ namespace PREPWorkflow
 
                 long ran1 = BitConverter.ToInt32(randomBytes, 0) & int.MaxValue;
 
-                string md5Of5 = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(ran1.ToString(), "sha1");
+                string sha1Hash = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(ran1.ToString(), "sha1");
 
                 int range = 32 - numCharacters;
                 int offset = range > 0 ? (BitConverter.ToInt32(randomBytes, 4) & int.MaxValue) % range : 0;
 
-                ran = md5Of5.Substring(offset, numCharacters);
+                ran = sha1Hash.Substring(offset, numCharacters);
 
                 return ran;
             }
