@@ -240,7 +240,7 @@ namespace PREPWebPartLibrary20
 								}
 
 								// Check the task status
-								if(ideasTask.Status=="Not Started")
+								if(ideasTask.Status==PREPFields.NotStarted)
 								{
 									string altText=ideasTask.Title+" Status: "+ideasTask.Status;
 									// Only the owner of an ideas task that has not started gets
@@ -335,7 +335,7 @@ namespace PREPWebPartLibrary20
 								{
 									switch(reviewStatus)
 									{
-										case "Not Started":
+										case PREPFields.NotStarted:
 											// A review that has not started links to a checkout of
 											// the author's ideas document, named by the task's
 											// DocumentName, so the reviewer can begin working on
@@ -345,7 +345,7 @@ namespace PREPWebPartLibrary20
 											altText=rUser.Name+" to review "+cUser.Name+"'s ideas. Status: "+reviewTask.Status+" CLICK HERE TO BEGIN";
 											break;
 
-										case "In Progress":
+										case PREPFields.InProgress:
 											// While a review is in progress the link switches to
 											// an upload for the same ideas author, with no file
 											// name in the query.
@@ -354,7 +354,7 @@ namespace PREPWebPartLibrary20
 											altText=rUser.Name+" reviewing "+cUser.Name+"'s ideas. Status: "+reviewTask.Status+" CLICK HERE TO UPLOAD A REVIEW";
 											break;
 
-										case "Completed":
+										case PREPFields.Completed:
 											PREPDocument reviewDocument=PREPDocument.GetReviewDoc(PREPWeb,assignment.AssignmentName,colUserLoginName,rowUserLoginName);
 											if(reviewDocument.Exists)
 											{
@@ -389,17 +389,17 @@ namespace PREPWebPartLibrary20
 								{
 									switch(reviewStatus)
 									{
-										case "Not Started":
+										case PREPFields.NotStarted:
 											squareImage=PREPImages.TaskNotStarted;
 											altText=rUser.Name+" to review "+cUser.Name+"'s ideas. ";
 											break;
 
-										case "In Progress":
+										case PREPFields.InProgress:
 											squareImage=PREPImages.TaskInProgress;
 											altText=rUser.Name+" reviewing "+cUser.Name+"'s ideas. ";
 											break;
 
-										case "Completed":
+										case PREPFields.Completed:
 											PREPDocument reviewDocument=PREPDocument.GetReviewDoc(PREPWeb,assignment.AssignmentName,colUserLoginName,rowUserLoginName);
 											if(reviewDocument.Exists)
 											{
@@ -425,7 +425,7 @@ namespace PREPWebPartLibrary20
 									// Only the completed case opened an anchor in mySB; the other
 									// statuses write just the image, so no closing tag may be
 									// added for them.
-									if(reviewStatus=="Completed")
+									if(reviewStatus==PREPFields.Completed)
 									{
 										mySB.Append(HTMLTools.Image(squareImage,SPEncode.HtmlEncode(altText)));
 										mySB.Append("</a>"+Environment.NewLine);

@@ -295,7 +295,7 @@ namespace PREPWorkflow
 				foreach (PREPTask task in taskList)
 				{
 					// The status text must equal "Completed" exactly, including case.
-					if (task.Status != "Completed")
+					if (task.Status != PREPFields.Completed)
 						return false;
 				}
 			}

@@ -231,13 +231,13 @@ namespace PREPWorkflow
 			// Determine doc type
 			if (prep_doc.IdeasAuthorLogin.ToUpper() == prep_doc.EventUserLogin.ToUpper())
 			{
-				prep_doc.DocType = "Ideas";
-				prep_doc.SPFileObject.Item["DocType"] = "Ideas";
+				prep_doc.DocType = PREPFields.DocTypeIdeas;
+				prep_doc.SPFileObject.Item["DocType"] = PREPFields.DocTypeIdeas;
 			}
 			else
 			{
-				prep_doc.DocType = "Review";
-				prep_doc.SPFileObject.Item["DocType"] = "Review";
+				prep_doc.DocType = PREPFields.DocTypeReview;
+				prep_doc.SPFileObject.Item["DocType"] = PREPFields.DocTypeReview;
 			}
 			prep_doc.SPFileObject.Item.Update();
 
@@ -247,13 +247,13 @@ namespace PREPWorkflow
 
 			switch(prep_doc.DocType)
 			{
-				case "Ideas":
+				case PREPFields.DocTypeIdeas:
 					// Mark Ideas task complete
 					i_task = PREPTask.GetIdeasTask (taskList, assignment.AssignmentName, prep_doc.EventUserLogin);
 					if (i_task.Exists)
 					{
 						i_task.SPListItemObject["Document Name"] = prep_doc.FileName;
-						i_task.SPListItemObject["Status"] = "Completed";
+						i_task.SPListItemObject["Status"] = PREPFields.Completed;
 						i_task.SPListItemObject.Update();
 					}
 
@@ -286,7 +286,7 @@ namespace PREPWorkflow
 								// Mark Review task Completed, now that we've got a Review Doc for this user/reviewer combo
 								taskList = PREPTask.PREPTask_Collection(m_list, assignment.AssignmentName);
 								PREPTask rev_task = PREPTask.GetReviewTask (taskList, assignment.AssignmentName, fullUserLoginName, reviewAuthorLoginName);
-								rev_task.SPListItemObject["Status"] = "Completed";
+								rev_task.SPListItemObject["Status"] = PREPFields.Completed;
 								rev_task.SPListItemObject.Update();
 							}
 						}	// foreach user
@@ -300,12 +300,12 @@ namespace PREPWorkflow
 					}
 					break;
 
-				case "Review":
+				case PREPFields.DocTypeReview:
 					// Mark Review task complete
 					task = PREPTask.GetReviewTask (taskList, assignment.AssignmentName, prep_doc.IdeasAuthorLogin, prep_doc.EventUserLogin);
 					if (task.Exists)
 					{
-						task.SPListItemObject["Status"] = "Completed";
+						task.SPListItemObject["Status"] = PREPFields.Completed;
 						task.SPListItemObject.Update();
 
 						// Check for entire Assignment complete, send notification to Instructors group
@@ -364,7 +364,7 @@ namespace PREPWorkflow
 				if (prep_doc.EventUserLogin == assigneeLoginName &&
 					prep_doc.FileName == (string)task["Document Name"])
 				{
-					task["Status"] = "In Progress";
+					task["Status"] = PREPFields.InProgress;
 					task.Update();
 				}
 			}
@@ -385,7 +385,7 @@ namespace PREPWorkflow
 				if (prep_doc.EventUserLogin == assigneeLoginName &&
 					prep_doc.FileName == (string)task["Document Name"])
 				{
-					task["Status"] = "Completed";
+					task["Status"] = PREPFields.Completed;
 					task.Update();
 				}
 			}
@@ -427,12 +427,12 @@ namespace PREPWorkflow
 					// Coming from Ideas folder
 					if (fullUserLoginName != ideasAuthorLoginName) 
 					{
-						RestoreDocument(prep_doc, "Ideas");
+						RestoreDocument(prep_doc, PREPFields.DocTypeIdeas);
 					}
 					else	// Make sure it's an Ideas document
 					{
 						prep_doc.SPFileObject.Item["PREP"] = true;
-						prep_doc.SPFileObject.Item["DocType"] = "Ideas";
+						prep_doc.SPFileObject.Item["DocType"] = PREPFields.DocTypeIdeas;
 						prep_doc.SPFileObject.Item.Update();
 					}
 				}
@@ -444,7 +444,7 @@ namespace PREPWorkflow
 					{
 						if (task.DocumentAuthor != info.IdeasAuthorLoginName ||
 							task.DocumentAuthor == task.AssignedTo ||	// ignore folder author
-							task.Status != "Completed")
+							task.Status != PREPFields.Completed)
 							continue;
 
 						// Get authorized reviewer doc from UrlAfter
@@ -473,12 +473,12 @@ namespace PREPWorkflow
 
 					if (restoreDoc)
 					{
-						RestoreDocument(prep_doc, "Review");
+						RestoreDocument(prep_doc, PREPFields.DocTypeReview);
 					}
 					else if (isReviewDoc)
 					{
 						prep_doc.SPFileObject.Item["PREP"] = true;
-						prep_doc.SPFileObject.Item["DocType"] = "Review";
+						prep_doc.SPFileObject.Item["DocType"] = PREPFields.DocTypeReview;
 						prep_doc.SPFileObject.Item.Update();
 					}
 				}	// else this is a Review folder
@@ -511,7 +511,7 @@ namespace PREPWorkflow
 		{
 			try
 			{
-				if (docType != "Ideas" && docType != "Review")
+				if (docType != PREPFields.DocTypeIdeas && docType != PREPFields.DocTypeReview)
 					throw new Exception("docType must be either Ideas or Review.");
 
 				using (SPWeb web = EventWeb)

@@ -81,7 +81,7 @@ namespace PREPWorkflow
 						PREPTask task = PREPTask.GetReviewTask (taskList, assignmentName, ideasAuthor, fullUserLoginName);
 						if (task.Exists)
 						{
-							task.SPListItemObject["Status"] = "In Progress";
+							task.SPListItemObject["Status"] = PREPFields.InProgress;
 							task.SPListItemObject.Update();
 						}
 
