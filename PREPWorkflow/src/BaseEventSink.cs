@@ -212,8 +212,7 @@ namespace PREPWorkflow
         public static WindowsIdentity CreateIdentity(string User, string Domain, string Password)
         {
 
-            IntPtr token = new IntPtr(0);
-            token = IntPtr.Zero;
+            IntPtr token = IntPtr.Zero;
 
             int dwLogonType = 3;
 

@@ -36,10 +36,10 @@ namespace PREPWorkflow
 			/// and all roles defined on that web
 
 			// get site guid
-			SqlGuid siteguid = (SqlGuid)PREPWeb.Site.ID;
+			SqlGuid siteguid = PREPWeb.Site.ID;
 
 			// get web guid
-			SqlGuid webguid = (SqlGuid)PREPWeb.ID;
+			SqlGuid webguid = PREPWeb.ID;
 
 			// set flag to false in case role name is not found
 			this._Exists = false;

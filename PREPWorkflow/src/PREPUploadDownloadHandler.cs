@@ -33,13 +33,13 @@ namespace PREPWorkflow
 			try 
 			{
 				if (context.Request["fileName"] != null)
-					fileName = context.Request["fileName"].ToString();
+					fileName = context.Request["fileName"];
 				if (context.Request["assignmentName"] != null)
-					assignmentName = context.Request["assignmentName"].ToString();
+					assignmentName = context.Request["assignmentName"];
 				if (context.Request["ideasAuthorName"] != null)
-					ideasAuthor = context.Request["ideasAuthorName"].ToString();
+					ideasAuthor = context.Request["ideasAuthorName"];
 				if (context.Request["prepAction"] != null)
-					prepAction = context.Request["prepAction"].ToString();
+					prepAction = context.Request["prepAction"];
 
 				SPWeb web = SPControl.GetContextWeb(context);
 				web.AllowUnsafeUpdates = true;

@@ -153,9 +153,9 @@ namespace PREPWorkflow
             char[] delimiters1 = {'\\'};
             char[] delimiters2 = {'#'};
             string[] parts = ((string) item[fieldName]).Split(delimiters1);
-            string AuthorID = parts[parts.Length-1].ToString();
+            string AuthorID = parts[parts.Length-1];
             parts = AuthorID.Split(delimiters2);
-            AuthorID = parts[parts.Length-1].ToString();
+            AuthorID = parts[parts.Length-1];
             return AuthorID;
         }
 
@@ -168,7 +168,7 @@ namespace PREPWorkflow
         {
             char[] delimiters1 = {'/'};
             string[] parts = fileNameIn.Split(delimiters1);
-            return parts[parts.Length - 1].ToString();
+            return parts[parts.Length - 1];
 
         }
 
@@ -186,10 +186,10 @@ namespace PREPWorkflow
             string[] parts = loginNameIn.Split(delimiters1);
 
             //username is always the last thing in the array
-            loginName = parts[parts.Length - 1].ToString();
+            loginName = parts[parts.Length - 1];
 
             parts = loginName.Split(delimiters2);
-            loginName = parts[parts.Length - 1].ToString();
+            loginName = parts[parts.Length - 1];
 
             // if a delimiter is still present then we probably didn't pass in a
             // valid string
@@ -211,7 +211,7 @@ namespace PREPWorkflow
             string[] parts = fileNameIn.Split(delimiters1);
             string fileExt;
 
-            fileExt = parts[parts.Length - 1].ToString();
+            fileExt = parts[parts.Length - 1];
 
             // if the whole thing is the ext, i.e. .JFAIJDIAJIFD (filename is all .. ) there is no ext
             if (fileExt == fileNameIn)
